@@ -55,3 +55,5 @@ public partial class ImportOptionsWindow : Window
         base.OnKeyDown(e);
     }
 }
+
+public enum ImportChoice { Cancel, Merge, Replace }

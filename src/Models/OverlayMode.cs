@@ -1,0 +1,3 @@
+namespace MajesticHelper.Models;
+
+public enum OverlayMode { Launcher, Admin, Editor }

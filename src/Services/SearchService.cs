@@ -1,0 +1,73 @@
+using MajesticHelper.Models;
+
+namespace MajesticHelper.Services;
+
+/// <summary>
+/// A found node and the names of its ancestors.
+/// </summary>
+public sealed record SearchResult(MenuNode Node, string Path);
+
+/// <summary>
+/// Finds nodes of the document by the words of a query, and lists the favourites.
+/// </summary>
+public sealed class SearchService
+{
+    private const string PathSeparator = "  ›  ";
+    private readonly DataService _data;
+
+    public SearchService(DataService data) => _data = data;
+
+    public IReadOnlyList<SearchResult> Search(string query, bool strictAnswersOnly) =>
+        Search(query, strictAnswersOnly, int.MaxValue, out _);
+
+    /// <summary>
+    /// Case-insensitive: every word of the query must occur in the node's name, text, shortcut or
+    /// tags. Nodes whose name holds every word come first, each group in document order.
+    /// strictAnswersOnly keeps answers and commands only. total counts every match; the list holds
+    /// at most limit of them. A blank query finds nothing.
+    /// </summary>
+    public IReadOnlyList<SearchResult> Search(string query, bool strictAnswersOnly, int limit, out int total)
+    {
+        var words = query.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries);
+        var byName = new List<SearchResult>();
+        var byOther = new List<SearchResult>();
+        if (words.Length > 0)
+        {
+            foreach (var result in All())
+            {
+                var node = result.Node;
+                if (strictAnswersOnly && !node.IsExpandable) continue;
+                if (words.All(w => Has(node.Name, w))) byName.Add(result);
+                else if (words.All(w => Has(node.Name, w) || Has(node.Text, w) || Has(node.Shortcut, w) || Has(node.Tags, w))) byOther.Add(result);
+            }
+        }
+        total = byName.Count + byOther.Count;
+        return byName.Concat(byOther).Take(limit).ToList();
+    }
+
+    /// <summary>
+    /// The favourite nodes in document order.
+    /// </summary>
+    public IReadOnlyList<SearchResult> Favorites() => All().Where(r => r.Node.IsFavorite).ToList();
+
+    private static bool Has(string? field, string word) => field?.Contains(word, StringComparison.OrdinalIgnoreCase) == true;
+
+    /// <summary>
+    /// Every node of the document, depth first, each with its path.
+    /// </summary>
+    private IEnumerable<SearchResult> All()
+    {
+        var stack = new List<string>();
+        IEnumerable<SearchResult> Walk(List<MenuNode> nodes)
+        {
+            foreach (var node in nodes)
+            {
+                yield return new SearchResult(node, string.Join(PathSeparator, stack));
+                stack.Add(node.Name);
+                foreach (var r in Walk(node.Children)) yield return r;
+                stack.RemoveAt(stack.Count - 1);
+            }
+        }
+        return Walk(_data.Document.Roots);
+    }
+}
