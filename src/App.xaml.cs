@@ -2,6 +2,7 @@ using System.IO;
 using System.Windows;
 using MajesticHelper.Services;
 using MajesticHelper.ViewModels;
+using MajesticHelper.Views;
 
 namespace MajesticHelper;
 
@@ -10,6 +11,8 @@ namespace MajesticHelper;
 /// </summary>
 public partial class App : Application
 {
+    private EditorViewModel? _editor;
+
     protected override void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
@@ -18,6 +21,27 @@ public partial class App : Application
         DebugLog.Folder = data.Folder;
         var search = new SearchService(data);
         var main = new MainViewModel(data, search) { Settings = data.Settings, PersistSettings = data.SaveSettings };
-        var editor = new EditorViewModel(data, search);
+        var editor = _editor = new EditorViewModel(data, search);
+
+        var window = new MainWindow(main, editor, data);
+        MainWindow = window;
+        var toast = new ToastWindow();
+        main.Toast += toast.ShowText;
+        editor.Toast += toast.ShowText;
+        main.HideRequested += window.Hide;
+        main.ResolveAnswerText = node => VariablesWindow.Resolve(node.Text);
+        main.ReloadRequested += () =>
+        {
+            data.Load();
+            main.Settings = data.Settings;
+            editor.BuildTree();
+        };
+        window.ShowOverlay();
+    }
+
+    protected override void OnExit(ExitEventArgs e)
+    {
+        _editor?.FlushSave();
+        base.OnExit(e);
     }
 }

@@ -153,6 +153,7 @@ public sealed class EditorViewModel : ObservableObject
         NodeKind.Hint => "Подсказка",
         NodeKind.Command => "Команда",
         NodeKind.Category => "Категория",
+        NodeKind.Banword => "Банворд",
         _ => "—"
     };
 
