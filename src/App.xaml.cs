@@ -12,6 +12,7 @@ namespace MajesticHelper;
 public partial class App : Application
 {
     private EditorViewModel? _editor;
+    private InputHookService? _hooks;
 
     protected override void OnStartup(StartupEventArgs e)
     {
@@ -36,11 +37,24 @@ public partial class App : Application
             main.Settings = data.Settings;
             editor.BuildTree();
         };
+        // The diagnostic log and keep-on-top follow their settings from the start on.
+        void ApplySettings()
+        {
+            DebugLog.Enabled = main.DiagnosticLogEnabled;
+            window.Topmost = !main.TopOverlayDisabled;
+        }
+        ApplySettings();
+        main.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName is nameof(MainViewModel.DiagnosticLogEnabled) or nameof(MainViewModel.TopOverlayDisabled)) ApplySettings();
+        };
+        _hooks = new InputHookService(main, data, search, window);
         window.ShowOverlay();
     }
 
     protected override void OnExit(ExitEventArgs e)
     {
+        _hooks?.Dispose();
         _editor?.FlushSave();
         base.OnExit(e);
     }

@@ -55,4 +55,13 @@ public sealed class SearchServiceTests
         Assert.Equal(new[] { "Оскорбление", "Выдать" }, Names(favorites));
         Assert.Equal(new[] { "Правила", "Правила  ›  Мут" }, favorites.Select(f => f.Path));
     }
+
+    [Fact]
+    public void MenuFavoritesKeepAnswersAndCommandsMostUsedFirstAndCut()
+    {
+        var extra = new MenuNode { Kind = NodeKind.Answer, Name = "Частый", IsFavorite = true, UseCount = 3 };
+        _data.Document.Roots.Add(extra);
+        Assert.Equal(new[] { "Выдать", "Частый" }, Names(_search.MenuFavorites(5, usageSort: false)));
+        Assert.Equal(new[] { "Частый" }, Names(_search.MenuFavorites(1, usageSort: true)));
+    }
 }

@@ -20,4 +20,11 @@ public sealed class TextRulesTests
         Assert.Equal("/pm  текст", CommandMarker.Strip("/pm | текст"));
         Assert.Equal("", CommandMarker.Strip(null));
     }
+
+    [Fact]
+    public void CaretGoesBackToWhereTheMarkerStood()
+    {
+        Assert.Equal(6, CommandMarker.CaretBack("/pm | текст"));
+        Assert.Equal(0, CommandMarker.CaretBack("/report"));
+    }
 }

@@ -18,6 +18,10 @@ public sealed class MenuNode
     public string? Tags { get; set; }
     public bool IsFavorite { get; set; }
     public bool HideFromMenu { get; set; }
+    /// <summary>
+    /// How many times the item has been chosen in the favourites menu.
+    /// </summary>
+    public int UseCount { get; set; }
     public List<MenuNode> Children { get; set; } = new();
 
     [JsonIgnore] public bool IsCategory => Kind == NodeKind.Category;

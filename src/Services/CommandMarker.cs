@@ -14,4 +14,14 @@ public static class CommandMarker
         var i = text.IndexOf('|');
         return i < 0 ? text : text.Remove(i, 1);
     }
+
+    /// <summary>
+    /// How many characters the caret goes back from the end of the stripped text to stand where the
+    /// marker stood; 0 without a marker.
+    /// </summary>
+    public static int CaretBack(string? text)
+    {
+        var i = text?.IndexOf('|') ?? -1;
+        return i < 0 ? 0 : text!.Length - i - 1;
+    }
 }

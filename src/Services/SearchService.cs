@@ -50,6 +50,22 @@ public sealed class SearchService
     /// </summary>
     public IReadOnlyList<SearchResult> Favorites() => All().Where(r => r.Node.IsFavorite).ToList();
 
+    /// <summary>
+    /// The favourites menu: the favourite answers and commands, most used first when usageSort
+    /// (ties and otherwise in document order), at most count of them.
+    /// </summary>
+    public IReadOnlyList<SearchResult> MenuFavorites(int count, bool usageSort)
+    {
+        var favorites = Favorites().Where(f => f.Node.IsExpandable);
+        return (usageSort ? favorites.OrderByDescending(f => f.Node.UseCount) : favorites).Take(count).ToList();
+    }
+
+    /// <summary>
+    /// The first answer or command in document order whose shortcut equals the word, ignoring case.
+    /// </summary>
+    public MenuNode? FindShortcut(string word) =>
+        All().Select(r => r.Node).FirstOrDefault(n => n.IsExpandable && string.Equals(n.Shortcut?.Trim(), word, StringComparison.OrdinalIgnoreCase));
+
     private static bool Has(string? field, string word) => field?.Contains(word, StringComparison.OrdinalIgnoreCase) == true;
 
     /// <summary>
