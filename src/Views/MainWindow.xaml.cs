@@ -28,8 +28,14 @@ public partial class MainWindow : Window
         _data = data;
         DataContext = main;
         Editor.DataContext = editor;
-        // Pending editor edits are written when the editor is left and when the overlay hides.
-        main.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(MainViewModel.Mode) && !main.IsEditorMode) editor.FlushSave(); };
+        // Pending editor edits are written when the editor is left and when the overlay hides; the
+        // launcher is rebuilt from the document, which the editor may have changed.
+        main.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName != nameof(MainViewModel.Mode)) return;
+            if (!main.IsEditorMode) editor.FlushSave();
+            if (main.IsLauncher) main.ResetToRoot();
+        };
         IsVisibleChanged += (_, _) => { if (!IsVisible) editor.FlushSave(); };
         editor.RequestExport += Export;
         editor.RequestImport += Import;
