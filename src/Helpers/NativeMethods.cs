@@ -31,8 +31,8 @@ internal static class NativeMethods
     public const int WM_LBUTTONDOWN = 0x0201;
     public const int WM_RBUTTONDOWN = 0x0204;
     public const int WM_MBUTTONDOWN = 0x0207;
-    /// <summary>The flag of a key or button event that SendInput made (LLKHF_INJECTED, LLMHF_INJECTED).</summary>
-    public const uint Injected = 0x01;
+    /// <summary>The flags of a key event and of a button event that SendInput made.</summary>
+    public const uint LLKHF_INJECTED = 0x10, LLMHF_INJECTED = 0x01;
     public const ushort VK_BACK = 0x08, VK_RETURN = 0x0D, VK_SHIFT = 0x10, VK_CONTROL = 0x11, VK_MENU = 0x12,
         VK_CAPITAL = 0x14, VK_ESCAPE = 0x1B, VK_LEFT = 0x25, VK_A = 0x41, VK_V = 0x56;
     private const uint INPUT_KEYBOARD = 1, KEYEVENTF_KEYUP = 0x2, KEYEVENTF_UNICODE = 0x4;

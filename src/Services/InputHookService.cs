@@ -67,7 +67,7 @@ public sealed class InputHookService : IDisposable
         if (code >= 0 && wParam is NativeMethods.WM_KEYDOWN or NativeMethods.WM_SYSKEYDOWN)
         {
             var key = Marshal.PtrToStructure<NativeMethods.KBDLLHOOKSTRUCT>(lParam);
-            if ((key.flags & NativeMethods.Injected) == 0 && OnKeyDown(key.vkCode, key.scanCode)) return 1;
+            if ((key.flags & NativeMethods.LLKHF_INJECTED) == 0 && OnKeyDown(key.vkCode, key.scanCode)) return 1;
         }
         return NativeMethods.CallNextHookEx(IntPtr.Zero, code, wParam, lParam);
     }
@@ -145,7 +145,7 @@ public sealed class InputHookService : IDisposable
         if (code >= 0 && wParam is NativeMethods.WM_LBUTTONDOWN or NativeMethods.WM_RBUTTONDOWN or NativeMethods.WM_MBUTTONDOWN)
         {
             var info = Marshal.PtrToStructure<NativeMethods.MSLLHOOKSTRUCT>(lParam);
-            if ((info.flags & NativeMethods.Injected) == 0) OnButtonDown(wParam == NativeMethods.WM_RBUTTONDOWN, info.x, info.y);
+            if ((info.flags & NativeMethods.LLMHF_INJECTED) == 0) OnButtonDown(wParam == NativeMethods.WM_RBUTTONDOWN, info.x, info.y);
         }
         return NativeMethods.CallNextHookEx(IntPtr.Zero, code, wParam, lParam);
     }
@@ -170,8 +170,10 @@ public sealed class InputHookService : IDisposable
         });
     }
 
-    private List<OverlayItem> MenuFavorites() =>
-        _search.MenuFavorites(_main.FavoritesMenuCount, _main.FavoritesMenuUsageSort).Select(r => new OverlayItem { Node = r.Node, SubLabel = r.Path }).ToList();
+    private static List<OverlayItem> ToItems(IEnumerable<SearchResult> results) =>
+        results.Select(r => new OverlayItem { Node = r.Node, SubLabel = r.Path }).ToList();
+
+    private List<OverlayItem> MenuFavorites() => ToItems(_search.MenuFavorites(_main.FavoritesMenuCount, _main.FavoritesMenuUsageSort));
 
     /// <summary>
     /// The favourites while the query is empty, else the answers and commands that it finds.
@@ -179,7 +181,7 @@ public sealed class InputHookService : IDisposable
     private void ShowMenuResults()
     {
         var items = _query.Length == 0 ? MenuFavorites()
-            : _search.Search(_query, strictAnswersOnly: true, limit: _main.FavoritesMenuCount, out _).Select(r => new OverlayItem { Node = r.Node, SubLabel = r.Path }).ToList();
+            : ToItems(_search.Search(_query, strictAnswersOnly: true, limit: _main.FavoritesMenuCount, out _));
         _menu.SetResults(items, _query, _querySelected);
     }
 

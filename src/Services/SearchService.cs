@@ -69,21 +69,18 @@ public sealed class SearchService
     private static bool Has(string? field, string word) => field?.Contains(word, StringComparison.OrdinalIgnoreCase) == true;
 
     /// <summary>
-    /// Every node of the document, depth first, each with its path.
+    /// Every node of the document, depth first, each with its path. A path is joined once for the
+    /// children of a node, not again for each of them.
     /// </summary>
-    private IEnumerable<SearchResult> All()
+    private IEnumerable<SearchResult> All() => Walk(_data.Document.Roots, null);
+
+    private static IEnumerable<SearchResult> Walk(List<MenuNode> nodes, string? path)
     {
-        var stack = new List<string>();
-        IEnumerable<SearchResult> Walk(List<MenuNode> nodes)
+        foreach (var node in nodes)
         {
-            foreach (var node in nodes)
-            {
-                yield return new SearchResult(node, string.Join(PathSeparator, stack));
-                stack.Add(node.Name);
-                foreach (var r in Walk(node.Children)) yield return r;
-                stack.RemoveAt(stack.Count - 1);
-            }
+            yield return new SearchResult(node, path ?? string.Empty);
+            if (node.Children.Count == 0) continue;
+            foreach (var r in Walk(node.Children, path is null ? node.Name : path + PathSeparator + node.Name)) yield return r;
         }
-        return Walk(_data.Document.Roots);
     }
 }
