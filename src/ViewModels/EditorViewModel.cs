@@ -508,10 +508,10 @@ public sealed class EditorViewModel : ObservableObject
         if (index <= 0) return; // no previous sibling to nest under
 
         var previous = siblings[index - 1];
-        // Only an answer is refused as the new parent here.
-        if (previous.IsAnswer)
+        // Only a category can take children, so any other kind is refused as the new parent.
+        if (!previous.IsCategory)
         {
-            Toast?.Invoke("Нельзя вложить в ответ");
+            Toast?.Invoke("Вложить можно только в категорию");
             return;
         }
 

@@ -506,12 +506,11 @@ public sealed class MainViewModel : ObservableObject
     {
         if (child == null) return;
         // The preview children belong to the focused category, so that category is the one
-        // entered.
+        // entered, as Activate enters it: from a search result the path is rebuilt from the roots.
         var parent = FocusedItem?.Node;
         if (parent == null || !parent.IsCategory) return;
 
-        _path.Add(parent);
-        Refresh();
+        Activate(FocusedItem);
 
         // Items are rebuilt by Refresh, so the clicked child is found by node reference. Otherwise
         // focus stays on the first item.
