@@ -268,7 +268,7 @@ public sealed class MainViewModel : ObservableObject
     /// <summary>
     /// Uses the same guards as ToggleFavorite.
     /// </summary>
-    public bool FocusedCanFavorite => FocusedItem?.IsLeaf == true && FocusedItem.Node.IsBanword != true;
+    public bool FocusedCanFavorite => FocusedItem?.IsLeaf == true && !FocusedItem.Node.IsBanword;
 
     public RelayCommand ActivateCommand { get; }
     public RelayCommand ActivateFocusedCommand { get; }

@@ -40,8 +40,7 @@ public partial class FavoritesMenuWindow : Window
         base.OnSourceInitialized(e);
         // The window handle exists only from here on, so the no-activate style is applied before
         // the window first appears.
-        var hwnd = new WindowInteropHelper(this).Handle;
-        NativeMethods.MakeNoActivateToolWindow(hwnd);
+        NativeMethods.MakeNoActivateToolWindow(new WindowInteropHelper(this).Handle);
     }
 
     /// <summary>Показывает меню над точкой (координаты в физических пикселях).</summary>
@@ -89,15 +88,15 @@ public partial class FavoritesMenuWindow : Window
         }
 
         // Theme brushes may be missing; fixed colours keep the header readable.
-        var muted = TryFindResource("B.TextMuted") as System.Windows.Media.Brush ?? System.Windows.Media.Brushes.Gray;
-        var accent = TryFindResource("B.Accent") as System.Windows.Media.Brush ?? System.Windows.Media.Brushes.DodgerBlue;
-        var primary = TryFindResource("B.TextPrimary") as System.Windows.Media.Brush ?? System.Windows.Media.Brushes.White;
+        var muted = TryFindResource("B.TextMuted") as Brush ?? Brushes.Gray;
+        var accent = TryFindResource("B.Accent") as Brush ?? Brushes.DodgerBlue;
+        var primary = TryFindResource("B.TextPrimary") as Brush ?? Brushes.White;
         HeaderText.Inlines.Add(new Run("Поиск: ") { Foreground = muted });
         var term = new Run(query);
         if (selected)
         {
             term.Background = accent;
-            term.Foreground = System.Windows.Media.Brushes.White;
+            term.Foreground = Brushes.White;
         }
         else
         {

@@ -43,7 +43,7 @@ public partial class ImportOptionsWindow : Window
     {
         if (e.ChangedButton == MouseButton.Left
             && e.ButtonState == MouseButtonState.Pressed
-            && e.OriginalSource is not System.Windows.Controls.TextBox)
+            && e.OriginalSource is not TextBox)
         {
             DragMove();
         }
